@@ -141,8 +141,9 @@ namespace AFMWrapper
 
             HF_X = outputs.hfFreq[0];
             HF_Y = outputs.hfFreq[1];
-            // Only HF_X is trimmed to HfNumPoints, so HF_Y may be longer than HF_X.
+            // Both rows are trimmed to the HfNumPoints points that the model fills.
             HF_X = HF_X.Take(siliconSettings[channel].HfNumPoints).ToArray();
+            HF_Y = HF_Y.Take(siliconSettings[channel].HfNumPoints).ToArray();
 
             Passband = outputs.passbandMinus3dbFreq;
             TSettle = outputs.tSettle;

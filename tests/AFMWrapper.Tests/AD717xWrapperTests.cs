@@ -28,5 +28,18 @@ namespace AFMWrapper.Tests
             map.Load(wrapper);
             Assert.True(FAdc(wrapper) < fAdcOfOdr10);
         }
+
+        [Fact]
+        public void FilterProfilePairsEveryFrequencyWithItsGain()
+        {
+            AD717xWrapper wrapper = Create();
+            new RegisterMap(4).Load(wrapper);
+            wrapper.FilterProfile(0, out double[] hfX, out double[] hfY, out double passband, out _, out _, out double fADC);
+
+            Assert.Equal(hfX.Length, hfY.Length);
+            Assert.Equal(0, hfX[0]);
+            Assert.Equal(0, hfY[0], 6);
+            Assert.InRange(passband, double.Epsilon, fADC);
+        }
     }
 }
