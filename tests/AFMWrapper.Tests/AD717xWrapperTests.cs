@@ -194,14 +194,16 @@ namespace AFMWrapper.Tests
         {
             AD717xWrapper wrapper = Create("AD7177-2");
             RegisterMap map = new RegisterMap(4);
-            map.Load(wrapper);
-            JsonElement read = TimingOf(wrapper)[0];
-            double readTime = read.GetProperty("readEnd").GetDouble() - read.GetProperty("readStart").GetDouble();
+            double ReadTime()
+            {
+                map.Load(wrapper);
+                JsonElement read = TimingOf(wrapper)[0];
+                return read.GetProperty("readEnd").GetDouble() - read.GetProperty("readStart").GetDouble();
+            }
+            double readTimeOfWL32Off = ReadTime();
 
             map["WL32"] = 1;
-            map.Load(wrapper);
-            read = TimingOf(wrapper)[0];
-            Assert.True(read.GetProperty("readEnd").GetDouble() - read.GetProperty("readStart").GetDouble() > readTime);
+            Assert.True(ReadTime() > readTimeOfWL32Off);
         }
 
         [Theory]
