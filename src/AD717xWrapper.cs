@@ -268,7 +268,7 @@ namespace AFMWrapper
 
                 input[count].showNamesInTimingDiagram = false;
                 input[count].allInputsChecked = false;
-                input[count].continuousReadEnable = bitfield["CONTREAD"] == 0;
+                input[count].continuousReadEnable = bitfield["CONTREAD"] == 1;
                 // if AD7177 then select 32 bit word length
                 if (genericName == Products.AD7177_2)
                     input[count].dataWordLength = bitfield["WL32"];

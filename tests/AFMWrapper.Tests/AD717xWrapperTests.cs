@@ -130,6 +130,12 @@ namespace AFMWrapper.Tests
             map.Load(wrapper);
 
             Assert.Equal(new[] { 0, 2 }, TimingOf(wrapper).Select(interval => interval.GetProperty("channel").GetInt32()));
+
+            // CONTREAD 1 reads the data without a command byte
+            int bitsOfCommandedRead = TimingOf(wrapper)[0].GetProperty("bits").GetInt32();
+            map["CONTREAD"] = 1;
+            map.Load(wrapper);
+            Assert.Equal(bitsOfCommandedRead - 8, TimingOf(wrapper)[0].GetProperty("bits").GetInt32());
         }
 
         [Theory]
