@@ -225,7 +225,7 @@ namespace AFMWrapper
         {
             // The diagram is built from all sixteen models, but its JSON and message are read from
             // channel 0's outputs.
-            PerformanceOutputs outputs = (PerformanceOutputs)siliconSettings[(0)].Outputs;
+            PerformanceOutputs outputs = (PerformanceOutputs)siliconSettings[0].Outputs;
             TimingDiagram timingDiagram = new TimingDiagram();
             timingDiagram.RunTimingDiagram(siliconSettings);
 
