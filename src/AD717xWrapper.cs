@@ -372,12 +372,12 @@ namespace AFMWrapper
                 // whichever half lands on the positive or negative input.
                 bool tempPos = false, tempNeg = false;
 
-                bool ao3Pos = false, ao3Neg = false;
+                bool avdd1Div5Pos = false, avdd1Div5Neg = false;
 
                 // Internal input pair 19 reads (AVdd1 - AVss1) / 5, e.g. AVdd1 = 5 V and AVss1 = 0
                 // V give 1 V; it must be computed after the supply voltages above are assigned for
                 // this channel.
-                double outputPER6 = (input[count].aVdd1 - input[count].aVss1) / 5d;
+                double avdd1Div5Voltage = (input[count].aVdd1 - input[count].aVss1) / 5d;
                 
                 // Codes 0 to 16 index vin directly, so vin needs at least 17 entries whenever
                 // those codes are used; codes outside 0 to 22 drive the input to 0 V.
@@ -402,8 +402,8 @@ namespace AFMWrapper
                     case 16: input[count].ainPos = vin[16]; break;
                     case 17: input[count].ainPos = 0; tempPos = true; break;
                     case 18: input[count].ainPos = 0; tempNeg = true; break;
-                    case 19: input[count].ainPos = outputPER6; ao3Pos = true; break;
-                    case 20: input[count].ainPos = 0; ao3Neg = true; break;
+                    case 19: input[count].ainPos = avdd1Div5Voltage; avdd1Div5Pos = true; break;
+                    case 20: input[count].ainPos = 0; avdd1Div5Neg = true; break;
                     case 21: input[count].ainPos = input[count].vRefPos; break;
                     case 22: input[count].ainPos = input[count].vRefNeg; break;
                     default: input[count].ainPos = 0; break;
@@ -431,8 +431,8 @@ namespace AFMWrapper
                     case 16: input[count].ainNeg = vin[16]; break;
                     case 17: input[count].ainNeg = 0; tempPos = true; break;
                     case 18: input[count].ainNeg = 0; tempNeg = true; break;
-                    case 19: input[count].ainNeg = outputPER6; ao3Pos = true; break;
-                    case 20: input[count].ainNeg = 0; ao3Neg = true; break;
+                    case 19: input[count].ainNeg = avdd1Div5Voltage; avdd1Div5Pos = true; break;
+                    case 20: input[count].ainNeg = 0; avdd1Div5Neg = true; break;
                     case 21: input[count].ainNeg = input[count].vRefPos; break;
                     case 22: input[count].ainNeg = input[count].vRefNeg; break;
                     default: input[count].ainNeg = 0; input[count].tempSensorEnable = false; break;
@@ -453,10 +453,10 @@ namespace AFMWrapper
                     // selected on the same channel, in either order across AINPOS and AINNEG.
                     if (tempPos & tempNeg)
                         input[count].tempSensorEnable = true;
-                    if (ao3Pos && !ao3Neg)
+                    if (avdd1Div5Pos && !avdd1Div5Neg)
                         err = "((AVDD1 - AVSS)/5)+ has been selected as an input for channel " + count +
                               ". Please select ((AVDD1 - AVSS)/5)- as the other input for channel " + count + ".";
-                    if (ao3Neg && !ao3Pos)
+                    if (avdd1Div5Neg && !avdd1Div5Pos)
                         err = "((AVDD1 - AVSS)/5)- has been selected as an input for channel " + count
                               + ". Please select ((AVDD1 - AVSS)/5)+ as the other input for channel " + count + ".";
                 }
